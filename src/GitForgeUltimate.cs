@@ -126,7 +126,7 @@ _=>new(false,"Unknown tool.","")};}
 /// '_' and '-' replaced by '-', plus a yyyyMMdd-HHmmss stamp. Verification runs only after a
 /// successful create, and the full path is returned in the message.
 /// </summary>
-static async Task<ToolResult> Bundle(string repo,CancellationToken ct){Directory.CreateDirectory(SettingsStore.DataDirectory);var file=Path.Combine(SettingsStore.DataDirectory,Regex.Replace(Path.GetFileName(repo),"[^A-Za-z0-9._-]","-")+"-"+DateTime.Now.ToString("yyyyMMdd-HHmmss")+".bundle");var c=await Git(repo,$"bundle create \"{file}\" --all",ct);if(!c.Success)return c;var v=await Command.Run("git.exe",$"bundle verify \"{file}\"",ct);return v.Success?new(true,"Rescue bundle created and verified: "+file,v.Output):new(false,"Bundle was created but verification failed.",v.Output);}
+static async Task<ToolResult> Bundle(string repo,CancellationToken ct){Directory.CreateDirectory(SettingsStore.DataDirectory);var file=Path.Combine(SettingsStore.DataDirectory,Regex.Replace(Path.GetFileName(repo),"[^A-Za-z0-9._-]","-")+"-"+DateTime.Now.ToString("yyyyMMdd-HHmmss")+".bundle");var c=await Git(repo,$"bundle create \"{file}\" --all",ct);if(!c.Success)return c;var v=await Git(repo,$"bundle verify \"{file}\"",ct);return v.Success?new(true,"Rescue bundle created and verified: "+file,v.Output):new(false,"Bundle was created but verification failed.",v.Output);}
 /// <summary>
 /// A failed git call is returned unchanged and writes no file. On success, the result's third value
 /// is the report path rather than the git output.
