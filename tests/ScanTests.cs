@@ -10,7 +10,7 @@ public class ScanTests
 [Fact]public async Task MissingRootGivesGitRuntimeAndUnavailableScopeOnly(){var f=await Repo.Scan(Path.Combine(Repo.Temp(),"none"));Assert.Equal(2,f.Length);Assert.Equal(("Git Runtime","OK"),(f[0].Category,f[0].Status));Assert.StartsWith("git version",f[0].Value);Assert.Equal(("Scope","Critical","Unavailable"),(f[1].Category,f[1].Risk,f[1].Value));}
 [Fact]public async Task RepositoryRowsShowBranchChangesUpstreamStructureAndConfig()
 {var root=Repo.Temp();var (remote,app)=Repo.Tracked(root,"app");
-var other=Path.Combine(Repo.Temp(),"other");Repo.Git(Repo.Temp(),$"clone \"{remote}\" \"{other}\"");Repo.Git(other,"config user.name Tester");Repo.Git(other,"config user.email tester@example.invalid");Repo.Commit(other,"b.txt");Repo.Git(other,"push");
+var other=Repo.Clone(remote);Repo.Commit(other,"b.txt");Repo.Git(other,"push");
 Repo.Commit(app,"c.txt");Repo.Commit(app,"d.txt");Repo.Git(app,"fetch");Repo.Git(app,"branch dev");Repo.Git(app,"tag v1");File.WriteAllText(Path.Combine(app,"a.txt"),"stashed");Repo.Git(app,"stash");
 Repo.Git(app,$"worktree add \"{Path.Combine(Repo.Temp(),"wt")}\"");Repo.Git(app,$"-c protocol.file.allow=always submodule add \"{remote}\" sub");Repo.Git(app,"config core.autocrlf input");File.WriteAllText(Path.Combine(app,"new.txt"),"n");
 var solo=Repo.Init(Path.Combine(root,"solo"));Repo.Commit(solo,"a.txt");Repo.Init(Path.Combine(root,"empty"));

@@ -18,5 +18,7 @@ public static string Init(string dir){Directory.CreateDirectory(dir);Git(dir,"in
 public static void Commit(string dir,string file,string text="x"){File.WriteAllText(Path.Combine(dir,file),text);Git(dir,"add -A");Git(dir,"commit -m \"add "+file+"\"");}
 /// <summary>A bare remote.git beside a clone of it with one pushed commit on main.</summary>
 public static (string remote,string clone) Tracked(string parent,string name){var remote=Path.Combine(Temp(),"remote.git");Directory.CreateDirectory(remote);Git(remote,"init --bare -b main");var clone=Init(Path.Combine(parent,name));Git(clone,$"remote add origin \"{remote}\"");Commit(clone,"a.txt");Git(clone,"push -u origin main");return (remote,clone);}
+/// <summary>A second clone of the remote, with its own identity, standing for another user.</summary>
+public static string Clone(string remote){var d=Path.Combine(Temp(),"other");Git(Temp(),$"clone -c user.name=Tester -c user.email=tester@example.invalid \"{remote}\" \"{d}\"");return d;}
 public static async Task<Finding[]> Scan(string root)=>(await new ProductAdapter().ScanAsync(new(){Root=root})).Findings.ToArray();
 }

@@ -15,7 +15,7 @@ foreach(var (id,text) in new[]{("status-report","## main...origin/main"),("log-r
 {var r=await Run(id,repo);Assert.True(r.Success,id);Assert.StartsWith(Path.Combine(SettingsStore.DataDirectory,"Evidence"),r.Output);Assert.Contains(text,File.ReadAllText(r.Output));}
 var patch=File.ReadAllText((await Run("diff-patch",repo)).Output);Assert.True(patch.IndexOf("+unstaged")>=0&&patch.IndexOf("+unstaged")<patch.IndexOf("+staged"),patch);Assert.Equal(before,Repo.Git(repo,"status --porcelain"));}
 [Fact]public async Task FetchPullPushAndPruneWorkAgainstALocalRemote()
-{var (remote,repo)=Repo.Tracked(Repo.Temp(),"app");var other=Path.Combine(Repo.Temp(),"other");Repo.Git(Repo.Temp(),$"clone \"{remote}\" \"{other}\"");Repo.Git(other,"config user.name Tester");Repo.Git(other,"config user.email tester@example.invalid");Repo.Commit(other,"b.txt");Repo.Git(other,"push origin main main:gone");
+{var (remote,repo)=Repo.Tracked(Repo.Temp(),"app");var other=Repo.Clone(remote);Repo.Commit(other,"b.txt");Repo.Git(other,"push origin main main:gone");
 Assert.True((await Run("fetch",repo)).Success);Assert.Equal(Repo.Git(other,"rev-parse HEAD"),Repo.Git(repo,"rev-parse origin/main"));
 Assert.True((await Run("pull",repo)).Success);Assert.True(File.Exists(Path.Combine(repo,"b.txt")));
 Repo.Commit(repo,"c.txt");Assert.True((await Run("push",repo)).Success);Assert.Equal(Repo.Git(repo,"rev-parse HEAD"),Repo.Git(remote,"rev-parse main"));
@@ -37,5 +37,5 @@ var fresh=Path.Combine(root,"fresh");Assert.True((await Adapter.RunAsync("init",
 {var repo=Repo.Init(Path.Combine(Repo.Temp(),"app"));File.WriteAllText(Path.Combine(repo,".env"),"k");Repo.Commit(repo,"a.txt");var f=await Repo.Scan(Path.GetDirectoryName(repo)!);
 Assert.Equal("Select a repository row first.",(await Adapter.RunAsync("status-report",null!,new())).Message);Assert.Equal("Select a repository row first.",(await Adapter.RunAsync("fsck",f.Single(x=>x.Category=="Preflight"),new())).Message);
 Assert.Equal("Configure remote URL in Endpoints/lists and destination parent in Root/scope.",(await Adapter.RunAsync("clone",null!,new(){Root=repo})).Message);Assert.Equal("Configure Root/scope first.",(await Adapter.RunAsync("init",null!,new())).Message);
-var unknown=await Adapter.RunAsync("nope",await Row(repo),new());Assert.Equal((false,"Unknown tool."),(unknown.Success,unknown.Message));}
+var unknown=await Adapter.RunAsync("nope",f.Single(x=>x.Category=="Repositories"),new());Assert.Equal((false,"Unknown tool."),(unknown.Success,unknown.Message));}
 }
