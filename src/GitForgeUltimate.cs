@@ -74,10 +74,10 @@ var submodules=await Git(repo,"submodule status",ct);
 // Porcelain worktree output has one "worktree " line per worktree, so only those lines are
 // counted; the main working tree is included.
 x.Findings.Add(new("Repository Structure",Path.GetFileName(repo),"Info",$"{Count(branches.Output)} branches • {Count(tags.Output)} tags • {Count(stashes.Output)} stashes",$"{Count(worktrees.Output,l=>l.StartsWith("worktree "))} worktrees • {Count(submodules.Output)} submodules",repo,"Info"));
-var files=await Git(repo,"ls-files",ct);
+var files=await Git(repo,"ls-files -z",ct);
 // Paths from ls-files are relative to the repository root, so they are joined to it before any
 // file-system check.
-foreach(var rel in files.Output.Split('\n',StringSplitOptions.RemoveEmptyEntries)){var p=Path.Combine(repo,rel.Trim());var name=Path.GetFileName(p);
+foreach(var rel in files.Output.Split('\0',StringSplitOptions.RemoveEmptyEntries)){var p=Path.Combine(repo,rel.Trim());var name=Path.GetFileName(p);
 // Matches the bare file name exactly and ignores case, so "prod.env" or "id_rsa.pub" are not
 // flagged.
 if(new[]{".env","id_rsa","id_ed25519","credentials.json","secrets.json"}.Contains(name,StringComparer.OrdinalIgnoreCase))x.Findings.Add(new("Preflight",name,"Critical","Tracked sensitive filename","Filename heuristic only; review content and rotate exposed credentials if applicable.",p,"Critical"));
@@ -97,8 +97,8 @@ public async Task<ToolResult> RunAsync(string id,Finding t,ForgeSettings s,Cance
 var repo=t?.Category is "Repositories" or "Repository Structure" or "Configuration"?t.Path:null;
 // clone and init work from settings alone and need no selected row. Quotes are stripped from the
 // URL, and "--" keeps it from being read as an option. The target folder name comes from RepoName.
-if(id=="clone"){if(string.IsNullOrWhiteSpace(s.Endpoints)||string.IsNullOrWhiteSpace(s.Root))return new(false,"Configure remote URL in Endpoints/lists and destination parent in Root/scope.","");var url=s.Endpoints.Trim().Replace("\"","");return await Command.Run("git.exe",$"clone -- \"{url}\" \"{Path.Combine(s.Root,RepoName(s.Endpoints))}\"",ct);}
-if(id=="init"){if(string.IsNullOrWhiteSpace(s.Root))return new(false,"Configure Root/scope first.","");return await Command.Run("git.exe","init \""+s.Root+"\"",ct);}
+if(id=="clone"){if(string.IsNullOrWhiteSpace(s.Endpoints)||string.IsNullOrWhiteSpace(s.Root))return new(false,"Configure remote URL in Endpoints/lists and destination parent in Root/scope.","");var url=s.Endpoints.Trim().Replace("\"","");return await Command.Run("git.exe",$"clone -- \"{url}\" \"{Path.Combine(Environment.ExpandEnvironmentVariables(s.Root),RepoName(url))}\"",ct);}
+if(id=="init"){if(string.IsNullOrWhiteSpace(s.Root))return new(false,"Configure Root/scope first.","");return await Command.Run("git.exe","init \""+Environment.ExpandEnvironmentVariables(s.Root)+"\"",ct);}
 if(repo is null||!Directory.Exists(repo))return new(false,"Select a repository row first.","");
 return id switch{
 "status-report"=>await Report(repo,"status","status --short --branch",ct),

@@ -25,8 +25,8 @@ Assert.Equal("input",Value("Configuration","app core.autocrlf"));Assert.Equal("N
 {var root=Repo.Temp();foreach(var d in new[]{"node_modules/r","bin/r","obj/r","outer","outer/inner","1/2/3/4/5/6/seven","1/2/3/4/5/6/7/eight"})Repo.Init(Path.Combine(root,d));
 var f=await Repo.Scan(root);Assert.Equal(new[]{"outer","seven"},f.Where(x=>x.Category=="Repositories").Select(x=>x.Item).OrderBy(x=>x));}
 [Fact]public async Task TrackedSecretsAndLargeFilesAreFlagged()
-{var repo=Repo.Init(Path.Combine(Repo.Temp(),"r"));foreach(var n in new[]{".env","id_rsa","prod.env","id_rsa.pub"})File.WriteAllText(Path.Combine(repo,n),"k");Repo.Commit(repo,"big.bin");using(var s=new FileStream(Path.Combine(repo,"big.bin"),FileMode.Open))s.SetLength(51L*1024*1024);
+{var repo=Repo.Init(Path.Combine(Repo.Temp(),"r"));foreach(var n in new[]{".env","id_rsa","prod.env","id_rsa.pub"})File.WriteAllText(Path.Combine(repo,n),"k");Repo.Commit(repo,"größe.bin");using(var s=new FileStream(Path.Combine(repo,"größe.bin"),FileMode.Open))s.SetLength(51L*1024*1024);
 var f=await Repo.Scan(Path.GetDirectoryName(repo)!);Assert.Equal(new[]{".env","id_rsa"},f.Where(x=>x.Category=="Preflight").Select(x=>x.Item).OrderBy(x=>x));Assert.All(f.Where(x=>x.Category=="Preflight"),x=>Assert.Equal("Critical",x.Risk));
-var large=f.Single(x=>x.Category=="Large Files");Assert.Equal(("big.bin","51.0 MB"),(large.Item,large.Value));}
+var large=f.Single(x=>x.Category=="Large Files");Assert.Equal(("größe.bin","51.0 MB"),(large.Item,large.Value));}
 [Fact]public async Task CancelledScanReturnsSnapshotWithError(){var root=Repo.Temp();Repo.Init(Path.Combine(root,"r"));var x=await new ProductAdapter().ScanAsync(new(){Root=root},new CancellationToken(true));Assert.NotNull(x.Error);Assert.Empty(x.Findings);}
 }

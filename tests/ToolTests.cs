@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
@@ -30,9 +31,9 @@ Assert.True((await Run("stash",repo)).Success);Assert.Equal("",Repo.Git(repo,"st
 Assert.True((await Run("stash-apply",repo)).Success);Assert.Equal("changed",File.ReadAllText(Path.Combine(repo,"a.txt")));Assert.Single(Repo.Git(repo,"stash list").Split('\n'));
 Repo.Git(repo,"checkout -- a.txt");File.Delete(Path.Combine(repo,"u.txt"));Assert.True((await Run("stash-pop",repo)).Success);Assert.True(File.Exists(Path.Combine(repo,"u.txt")));Assert.Equal("",Repo.Git(repo,"stash list"));}
 [Fact]public async Task CloneAndInitWorkFromSettingsAlone()
-{var (remote,repo)=Repo.Tracked(Repo.Temp(),"src");var url=Path.Combine(Path.GetDirectoryName(remote)!,"app.git");Directory.Move(remote,url);var root=Repo.Temp();
-Assert.True((await Adapter.RunAsync("clone",null!,new(){Root=root,Endpoints=url+"/"})).Success);Assert.Equal(Repo.Git(repo,"rev-parse HEAD"),Repo.Git(Path.Combine(root,"app"),"rev-parse HEAD"));
-var fresh=Path.Combine(root,"fresh");Assert.True((await Adapter.RunAsync("init",null!,new(){Root=fresh})).Success);Assert.True(Directory.Exists(Path.Combine(fresh,".git")));}
+{var (remote,repo)=Repo.Tracked(Repo.Temp(),"src");var url=Path.Combine(Path.GetDirectoryName(remote)!,"app.git");Directory.Move(remote,url);var root=Repo.Temp();Environment.SetEnvironmentVariable("GITFORGE_TEST_ROOT",root);
+Assert.True((await Adapter.RunAsync("clone",null!,new(){Root="%GITFORGE_TEST_ROOT%",Endpoints=url+"/ "})).Success);Assert.Equal(Repo.Git(repo,"rev-parse HEAD"),Repo.Git(Path.Combine(root,"app"),"rev-parse HEAD"));
+var fresh=Path.Combine(root,"fresh");Assert.True((await Adapter.RunAsync("init",null!,new(){Root=Path.Combine("%GITFORGE_TEST_ROOT%","fresh")})).Success);Assert.True(Directory.Exists(Path.Combine(fresh,".git")));}
 [Fact]public async Task ErrorPathsGiveTheirMessages()
 {var repo=Repo.Init(Path.Combine(Repo.Temp(),"app"));File.WriteAllText(Path.Combine(repo,".env"),"k");Repo.Commit(repo,"a.txt");var f=await Repo.Scan(Path.GetDirectoryName(repo)!);
 Assert.Equal("Select a repository row first.",(await Adapter.RunAsync("status-report",null!,new())).Message);Assert.Equal("Select a repository row first.",(await Adapter.RunAsync("fsck",f.Single(x=>x.Category=="Preflight"),new())).Message);
